@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+namespace CustomRenderer.Droid
+{
+	// Aapt generated file, do not modify.
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		static Resource ()
+		{
+			Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591

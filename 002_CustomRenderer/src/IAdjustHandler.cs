@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace CustomRenderer
+{
+    /// <summary>
+    /// Sends analytics events as key-value pairs.
+    /// </summary>
+    public interface IAdjustHandler
+    {
+        void LogEvent(Dictionary<string, string> dict);
+    }
+}
