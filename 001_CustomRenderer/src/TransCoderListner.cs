@@ -7,7 +7,6 @@ using Code = OtaliaStudios.TranscoderLib;
 using Xamarin.Essentials;
 using Android.OS;
 using Android.Content;
-using Android.Util;
 using Java.Lang;
 using Java.IO;
 using Java.Util;

@@ -24,7 +24,7 @@ namespace CustomRenderer
         /// <summary>
         /// isNewFile defaults to true in both constructors.
         /// </summary>
-        public DownloadEventArgs(bool fileSaved, string filePath, Exception e, bool isNewFile = true)
+        public DownloadEventArgs(bool fileSaved, string filePath, Exception e = null, bool isNewFile = true)
         {
             FileSaved = fileSaved;
             FilePath = filePath;

@@ -5,7 +5,7 @@ namespace CustomRenderer
     /// </summary>
     public enum EMediaType
     {
-        IMAGE = 0,
-        VIDEO = 1,
+        Image = 0,
+        Video = 1,
     }
 }

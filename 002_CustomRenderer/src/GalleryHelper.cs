@@ -154,7 +154,7 @@ namespace CustomRenderer
 				var mimeType = streamResponse.mimeType;
                 string encodeVideoPath = null;
 
-                if (getData.type == EMediaType.VIDEO)
+                if (getData.type == EMediaType.Video)
                 {
 					string tempVideoPath = Path.Combine(fileHelper.CreateVideoDirectory(), streamResponse.originalFilename);
 					var tempVideoStream = File.Create(tempVideoPath);

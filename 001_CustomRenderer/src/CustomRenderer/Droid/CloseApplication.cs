@@ -1,10 +1,9 @@
 using Android.OS;
 using Xamarin.Forms;
-using DravaVio;
 using CustomRenderer;
 using CustomRenderer.Droid;
 
-[assembly: Dependency(typeof(CloseApplication))]
+[assembly: Dependency(typeof(CustomRenderer.Droid.CloseApplication))]
 namespace CustomRenderer.Droid
 {
     public class CloseApplication : ICloseApplication

@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.Graphics;
-using Android.Net.Http;
 using Android.OS;
 using Android.Views;
 using Android.Webkit;
@@ -9,7 +8,6 @@ using Android.Widget;
 using CustomRenderer;
 using CustomRenderer.Droid;
 using Java.Net;
-using Javax.Net.Ssl;
 
 namespace CustomRenderer.Droid
 {

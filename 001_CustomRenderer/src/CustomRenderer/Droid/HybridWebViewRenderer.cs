@@ -10,9 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Webkit;
 using CustomRenderer;
 using CustomRenderer.Droid;
-using Android.Util;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using System.Net;
 using Activity = Android.App.Activity;
 

@@ -1,8 +1,6 @@
 using Android.Content;
 using CustomRenderer;
 using CustomRenderer.Droid;
-using Java.Nio;
-using Net.Ypresto.Androidtranscoder;
 using System;
 using System.Threading.Tasks;
 using System.Timers;
@@ -13,7 +11,6 @@ using Android.OS;
 using Android.Media;
 using Android.Runtime;
 using Uri = Android.Net.Uri;
-using Math = Java.Lang.Math;
 using OtaliaStudios.TranscoderLib.Strategy;
 using OtaliaStudios.TranscoderLib.Engine;
 using OtaliaStudios.TranscoderLib.Validator;

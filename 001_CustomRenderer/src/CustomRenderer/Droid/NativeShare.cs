@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Media;
 using Android.Provider;
 using Android.Content.PM;
-using static Android.Icu.Text.CaseMap;
 using Xamarin.Essentials;
 
 namespace CustomRenderer.Droid

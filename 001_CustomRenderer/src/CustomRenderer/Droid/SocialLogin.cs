@@ -1,9 +1,8 @@
 using Xamarin.Forms;
-using DravaVio;
 using CustomRenderer;
 using CustomRenderer.Droid;
 
-[assembly: Dependency(typeof(SocialLogin))]
+[assembly: Dependency(typeof(CustomRenderer.Droid.SocialLogin))]
 namespace CustomRenderer.Droid
 {
     public class SocialLogin : ISocialLogin

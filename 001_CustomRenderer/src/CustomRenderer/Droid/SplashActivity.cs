@@ -5,8 +5,6 @@ using Xamarin.Forms.Platform.Android;
 using System;
 using Firebase.DynamicLinks;
 using Android.Net;
-using Android.Gms.Extensions;
-using Android.Preferences;
 
 namespace CustomRenderer.Droid
 {
