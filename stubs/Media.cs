@@ -31,14 +31,26 @@ namespace Stubs
             return ImageTypes.Contains(type) ? Images : VideoTypes.Contains(type) ? Videos : Files;
         }
 
+        // The store's ids are kept in the phone's storage, as a device keeps them between runs.
+        static string Table => Path.Combine(Phone.Storage, "data", "media-ids");
+
+        static void Load()
+        {
+            if (ids.Count == 0 && File.Exists(Table))
+                foreach (var row in File.ReadAllLines(Table).Select(l => l.Split('\t')))
+                    paths[ids[row[1]] = long.Parse(row[0], CultureInfo.InvariantCulture)] = row[1];
+        }
+
         static long IdOf(string path)
         {
             lock (ids)
             {
+                Load();
                 if (!ids.TryGetValue(path, out var id))
                 {
                     ids[path] = id = ids.Count + 1;
                     paths[id] = path;
+                    File.AppendAllText(Table, $"{id}\t{path}\n");
                 }
                 return id;
             }
@@ -49,7 +61,11 @@ namespace Stubs
         public static string PathOf(Android.Net.Uri uri)
         {
             lock (ids)
-                return long.TryParse(uri.LastPathSegment, out var id) && paths.TryGetValue(id, out var path) ? path : null;
+            {
+                Load();
+                return long.TryParse(uri.LastPathSegment, out var id) && paths.TryGetValue(id, out var path)
+                    && (!uri.ToString().StartsWith("content://media/external/") || uri.ToString().StartsWith(CollectionOf(path))) ? path : null;
+            }
         }
 
         public static List<Dictionary<string, string>> Rows(Android.Net.Uri uri)
@@ -205,7 +221,7 @@ namespace Android.Provider
             public const string MimeType = MediaColumns.MimeType;
         }
 
-        static Android.Graphics.Bitmap Thumbnail(long id) => MediaDb.PathOf(Android.Net.Uri.Parse("content://media/external/" + id)) is string path ? Ffmpeg.Thumbnail(path) : null;
+        static Android.Graphics.Bitmap Thumbnail(string collection, long id) => MediaDb.PathOf(Android.Net.Uri.Parse(collection + "/" + id)) is string path ? Ffmpeg.Thumbnail(path) : null;
 
         public static class Images
         {
@@ -216,7 +232,7 @@ namespace Android.Provider
 
             public static class Thumbnails
             {
-                public static Android.Graphics.Bitmap GetThumbnail(Android.Content.ContentResolver resolver, long origId, Android.Media.ThumbnailKind kind, object options) => Thumbnail(origId);
+                public static Android.Graphics.Bitmap GetThumbnail(Android.Content.ContentResolver resolver, long origId, Android.Media.ThumbnailKind kind, object options) => Thumbnail(MediaDb.Images, origId);
             }
         }
 
@@ -229,7 +245,7 @@ namespace Android.Provider
 
             public static class Thumbnails
             {
-                public static Android.Graphics.Bitmap GetThumbnail(Android.Content.ContentResolver resolver, long origId, Android.Media.VideoThumbnailKind kind, object options) => Thumbnail(origId);
+                public static Android.Graphics.Bitmap GetThumbnail(Android.Content.ContentResolver resolver, long origId, Android.Media.VideoThumbnailKind kind, object options) => Thumbnail(MediaDb.Videos, origId);
             }
         }
     }

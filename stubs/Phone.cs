@@ -116,8 +116,10 @@ actions, one a line:
                 PackageName = System.Xml.Linq.XDocument.Load(manifest).Root.Attribute("package").Value;
             // The app's private files folder, where Environment.SpecialFolder.Personal points.
             var files = Path.Combine(Storage, "data", PackageName, "files");
-            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(Path.Combine(files, ".config"));
+            File.WriteAllText(Path.Combine(files, ".config", "user-dirs.dirs"), $"XDG_DOCUMENTS_DIR=\"{files}\"\n");
             Environment.SetEnvironmentVariable("HOME", files);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(files, ".config"));
 
             WebServer server = null;
             int port = 9;
