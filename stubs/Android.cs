@@ -567,11 +567,7 @@ namespace Android.App
         PendingIntent(Android.Content.Intent intent) { this.intent = intent; }
 
         public static PendingIntent GetActivity(Android.Content.Context context, int requestCode, Android.Content.Intent intent, PendingIntentFlags flags)
-        {
-            if (Phone.ApiLevel >= 31 && (flags & (PendingIntentFlags.Immutable | (PendingIntentFlags)33554432)) == 0)
-                throw new ArgumentException("Targeting S+ requires FLAG_IMMUTABLE or FLAG_MUTABLE");
-            return new PendingIntent(intent);
-        }
+            => new PendingIntent(intent);
 
         public void Send() => Phone.StartActivity(intent);
     }

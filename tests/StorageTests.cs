@@ -50,6 +50,17 @@ namespace Tests
             Assert.Equal(PhoneRun.Video, File.ReadAllBytes(saved));
         }
 
+        [Fact]
+        public void BelowApiLevel21ADownloadRescansTheStorageAndAnOldFileIsFoundOnDisk()
+        {
+            var phone = new PhoneRun();
+            phone.Serve("media/clip.mp4", PhoneRun.Video);
+            var output = phone.Run(Download("clip.mp4", "video") + "wait 2\n" + Download("clip.mp4", "video", ",\"oldFilename\":\"clip.mp4\"") + "wait 1\n", "--api", "19");
+            Assert.Contains("broadcast Intent { act=android.intent.action.MEDIA_MOUNTED dat=file://" + phone.Sdcard + " }", output);
+            Assert.Contains("'download_finish', { \"isNewFile\": false }", output);
+            Assert.Single(PhoneRun.Lines(output, "web GET http://files.example/media/clip.mp4"));
+        }
+
         static string Multi(params string[] files) =>
             Js("{\"action\":\"download_multi\",\"data\":[" + string.Join(",", files.Select(f => $"{{\"url\":\"http://files.example/media/{f}\",\"filename\":\"{f}\",\"filetype\":\"{(f.EndsWith(".jpg") ? "image" : "video")}\"}}")) + "]}") + "wait 2\n";
 
