@@ -321,6 +321,7 @@ actions, one a line:
         public void Loop()
         {
             thread = Thread.CurrentThread;
+            var previous = Current;
             SetSynchronizationContext(this);
             foreach (var action in queue.GetConsumingEnumerable())
             {
@@ -336,6 +337,7 @@ actions, one a line:
                 }
                 running = false;
             }
+            SetSynchronizationContext(previous);
         }
     }
 
