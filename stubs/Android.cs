@@ -167,13 +167,10 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Kitkat = 19,
         Lollipop = 21,
         O = 26,
         P = 28,
-        Q = 29,
         S = 31,
-        Tiramisu = 33,
     }
 
     public static class Build
@@ -210,7 +207,6 @@ namespace Android.OS
         public void PutParcelableArray(string key, Java.Lang.Object[] value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
         public ICollection<string> KeySet() => values.Keys;
-        public bool IsEmpty => values.Count == 0;
 
         public override string ToString() => "{" + string.Join(", ", values.Select(v => v.Key + "=" + Show(v.Value))) + "}";
 

@@ -69,7 +69,6 @@ namespace Xamarin.Essentials
     public class ShareTextRequest
     {
         public string Uri { get; set; }
-        public string Text { get; set; }
         public System.Drawing.Rectangle PresentationSourceBounds { get; set; }
     }
 
@@ -89,7 +88,7 @@ namespace Xamarin.Essentials
     {
         public static Task RequestAsync(ShareTextRequest request)
         {
-            Phone.Print("share sheet " + (request.Uri ?? request.Text));
+            Phone.Print("share sheet " + request.Uri);
             return Task.CompletedTask;
         }
 

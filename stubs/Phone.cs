@@ -289,8 +289,6 @@ actions, one a line:
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state) => d(state);
-
         public void Post(Action action)
         {
             if (!queue.IsAddingCompleted)
