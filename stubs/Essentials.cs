@@ -32,31 +32,16 @@ namespace Xamarin.Essentials
         public static NetworkAccess NetworkAccess => Phone.Offline ? NetworkAccess.None : NetworkAccess.Internet;
     }
 
-    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    public enum DevicePlatform
     {
-        readonly string name;
-        DevicePlatform(string name) { this.name = name; }
-        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-        public bool Equals(DevicePlatform other) => name == other.name;
-        public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
-        public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
-        public override string ToString() => name;
+        Android,
+        iOS,
     }
 
-    public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
+    public enum DeviceIdiom
     {
-        readonly string name;
-        DeviceIdiom(string name) { this.name = name; }
-        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-        public bool Equals(DeviceIdiom other) => name == other.name;
-        public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public static bool operator ==(DeviceIdiom left, DeviceIdiom right) => left.Equals(right);
-        public static bool operator !=(DeviceIdiom left, DeviceIdiom right) => !left.Equals(right);
+        Phone,
+        Tablet,
     }
 
     public static class DeviceInfo

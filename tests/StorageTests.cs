@@ -22,8 +22,9 @@ namespace Tests
             var phone = new PhoneRun();
             phone.Serve("media/clip.mp4", PhoneRun.Video);
             var output = phone.Run(Download("clip.mp4", "video") + "wait 2\n" + Download("clip.mp4", "video", ",\"oldFilename\":\"clip.mp4\"") + "wait 1\n");
+            var events = PhoneRun.Events(output);
             Assert.Equal(new[] { "download_start", "download_progress", "download_finish", "download_start", "download_finish" },
-                PhoneRun.Events(output).Where((e, i) => e != "download_progress" || PhoneRun.Events(output)[i - 1] != "download_progress"));
+                events.Where((e, i) => e != "download_progress" || events[i - 1] != "download_progress"));
             Assert.Contains("'download_finish', { \"isNewFile\": true }", output);
             Assert.Contains("'download_finish', { \"isNewFile\": false }", output);
             Assert.Single(PhoneRun.Lines(output, "web GET http://files.example/media/clip.mp4"));
