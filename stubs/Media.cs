@@ -146,6 +146,7 @@ namespace Android.Database
         int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
         long GetLong(int columnIndex);
+        void Close();
     }
 
     class Cursor : Java.Lang.Object, ICursor
@@ -173,6 +174,8 @@ namespace Android.Database
 
         public string GetString(int columnIndex) => rows[position].GetValueOrDefault(columns[columnIndex]);
         public long GetLong(int columnIndex) => long.Parse(GetString(columnIndex), CultureInfo.InvariantCulture);
+        // The rows are read when the cursor is made, so closing it holds nothing to release.
+        public void Close() { }
     }
 }
 
@@ -313,5 +316,6 @@ namespace Android.Media
         }
 
         public string ExtractMetadata(MetadataKey key) => ((long)(Ffmpeg.Duration(path) * 1000)).ToString(CultureInfo.InvariantCulture);
+        public void Release() => path = null;
     }
 }

@@ -53,6 +53,9 @@ namespace Tests
 
             output = new PhoneRun().Run("tap intent://pay?order=2#Intent;scheme=examplepay;package=com.example.pay;end\n", "--install", "com.example.pay=examplepay");
             Assert.Contains("activity Intent { act=android.intent.action.VIEW dat=examplepay://pay?order=2 } -> com.example.pay", output);
+
+            output = new PhoneRun().Run("tap intent:#Intent;package=com.example.pay;end\n", "--install", "com.example.pay=examplepay");
+            Assert.Contains("activity Intent { act=android.intent.action.VIEW dat=market://details?id=com.example.pay } -> com.android.vending", output);
         }
 
         [Fact]

@@ -66,10 +66,17 @@ namespace FCMClient
 
                     if (notification.ImageUrl != null)
                     {
-                        // This blocks until the image is downloaded. A download error skips the
-                        // whole notification through the catch below.
-                        Bitmap bitmap = GetBitmapFromUrl(notification.ImageUrl.ToString());
-                        builder.SetStyle(new NotificationCompat.BigPictureStyle().BigPicture(bitmap));
+                        // This blocks until the image is downloaded. A download error leaves the
+                        // notification without its picture.
+                        try
+                        {
+                            Bitmap bitmap = GetBitmapFromUrl(notification.ImageUrl.ToString());
+                            builder.SetStyle(new NotificationCompat.BigPictureStyle().BigPicture(bitmap));
+                        }
+                        catch (Exception e)
+                        {
+                            MessagingCenter.Send<object, string>(this, "SendErrorLog", e.Message);
+                        }
                     }
                 }
 
@@ -99,8 +106,9 @@ namespace FCMClient
 
                 (GetSystemService(NotificationService) as NotificationManager).Notify((int)(DateTime.Now.Ticks / 10000L), finalNotification);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessagingCenter.Send<object, string>(this, "SendErrorLog", e.Message);
             }
         }
 

@@ -44,10 +44,12 @@ namespace CustomRenderer.Droid
                 var cursor = Platform.AppContext.ContentResolver.Query(MediaStore.Video.Media.ExternalContentUri, null, selection, new string[] { fileName }, null);
                 if (cursor == null || cursor.Count == 0 || !cursor.MoveToFirst())
                 {
+                    cursor?.Close();
                     return false;
                 }
                 int id = cursor.GetColumnIndexOrThrow("_id");
                 fileUri = ContentUris.WithAppendedId(MediaStore.Video.Media.ExternalContentUri, cursor.GetLong(id));
+                cursor.Close();
                 return true;
             }
             return File.Exists(filePath);
@@ -74,7 +76,7 @@ namespace CustomRenderer.Droid
                     // flag, and url is not fetched.
                     if (TryCheckFileExists(oldPathToFile, out Android.Net.Uri fileUri))
                     {
-                        OnFileDownloaded(this, new DownloadEventArgs(true, oldPathToFile, fileUri, false));
+                        OnFileDownloaded?.Invoke(this, new DownloadEventArgs(true, oldPathToFile, fileUri, false));
                         return;
                     }
                 }
@@ -157,12 +159,11 @@ namespace CustomRenderer.Droid
                             // and video set a MIME type.
                             contentUri = resolver.Insert(MediaStore.Video.Media.ExternalContentUri, contentValues);
                         }
-                        var outputStream = resolver.OpenOutputStream(contentUri);
+                        using (var outputStream = resolver.OpenOutputStream(contentUri))
                         using (System.IO.FileStream fs = new System.IO.FileStream(pathToNewFile, FileMode.Open, FileAccess.Read))
                         {
                             await fs.CopyToAsync(outputStream);
                         }
-                        outputStream.Close();
                         File.Delete(pathToNewFile);
                         OnFileDownloaded(this, new DownloadEventArgs(true, pathToNewFile, contentUri));
                     }
@@ -176,11 +177,11 @@ namespace CustomRenderer.Droid
                     return;
                 }
                 // Reached when no handler is attached or the file is missing after the download.
-                OnFileDownloaded(this, new DownloadEventArgs(false, pathToNewFile));
+                OnFileDownloaded?.Invoke(this, new DownloadEventArgs(false, pathToNewFile));
             }
             catch (System.Exception ex)
             {
-                OnFileDownloaded(this, new DownloadEventArgs(false, pathToNewFile, ex));
+                OnFileDownloaded?.Invoke(this, new DownloadEventArgs(false, pathToNewFile, ex));
             }
         }
     }

@@ -217,12 +217,11 @@ namespace CustomRenderer.Droid
                             external = contentResolver.Insert(Android.Provider.MediaStore.Video.Media.ExternalContentUri, values);
                         }
 
-                        var outputStream = contentResolver.OpenOutputStream(external);
-                        var fs = new System.IO.FileStream(pathToNewFile, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-
-                        await fs.CopyToAsync(outputStream);
-                        fs.Close();
-                        outputStream.Close();
+                        using (var outputStream = contentResolver.OpenOutputStream(external))
+                        using (var fs = new System.IO.FileStream(pathToNewFile, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                        {
+                            await fs.CopyToAsync(outputStream);
+                        }
 
                         // The private copy is deleted once the MediaStore copy is written, leaving
                         // only the gallery entry.

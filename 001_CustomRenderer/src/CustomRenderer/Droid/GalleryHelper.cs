@@ -94,6 +94,7 @@ namespace CustomRenderer.Droid
                 string originalPath     = GetColumnValue(cursor, MediaStore.MediaColumns.Data);
                 string mimeType         = GetColumnValue(cursor, MediaStore.MediaColumns.MimeType);
                 string originalFilename = GetColumnValue(cursor, MediaStore.MediaColumns.DisplayName);
+                cursor.Close();
 
                 // The returned stream is owned by the caller, who must close it.
                 return new GetMediaStreamResponse()
@@ -104,6 +105,7 @@ namespace CustomRenderer.Droid
                 };
             }
 
+            cursor.Close();
             return null;
         }
 
@@ -139,15 +141,14 @@ namespace CustomRenderer.Droid
             while (cursor.MoveToNext())
             {
                 string id           = GetColumnValue(cursor, MediaStore.MediaColumns.Id);
-                string filename     = GetColumnValue(cursor, MediaStore.MediaColumns.DisplayName);
                 string originalPath = GetColumnValue(cursor, MediaStore.MediaColumns.Data);
                 string lastModified = GetColumnValue(cursor, MediaStore.MediaColumns.DateModified);
 
-                // The folder is the path text before the display name, e.g.
-                // "/storage/DCIM/Camera/a.jpg" with "a.jpg" gives "/storage/DCIM/Camera/". If the
-                // name is not found, LastIndexOf returns -1 and Substring throws.
-                int    pathEndIndex = originalPath.LastIndexOf(filename);
-                string folder       = originalPath.Substring(0, pathEndIndex);
+                // The folder is the path text up to its last slash, e.g.
+                // "/storage/DCIM/Camera/a.jpg" gives "/storage/DCIM/Camera/". A row without a path
+                // goes into the folder "".
+                int    pathEndIndex = (originalPath ?? "").LastIndexOf('/') + 1;
+                string folder       = (originalPath ?? "").Substring(0, pathEndIndex);
 
                 if (!response.folders.ContainsKey(folder))
                 {
@@ -164,6 +165,8 @@ namespace CustomRenderer.Droid
                     lastModified = lastModified,
                 });
             }
+
+            cursor.Close();
         }
 
         private async Task<ThumbnailBase64> GetThumbnailBase64(EMediaType type, string id)
@@ -218,6 +221,7 @@ namespace CustomRenderer.Droid
 
                         // Duration comes back as a string of milliseconds.
                         duration = retriever.ExtractMetadata(MetadataKey.Duration);
+                        retriever.Release();
                     }
                     catch (Exception)
                     {

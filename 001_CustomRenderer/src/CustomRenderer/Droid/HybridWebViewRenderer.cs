@@ -62,7 +62,7 @@ namespace CustomRenderer.Droid
             {
                 Control.RemoveJavascriptInterface("jsBridge");
 
-                var hybridWebView = (HybridWebView)Element;
+                var hybridWebView = (HybridWebView)e.OldElement;
                 hybridWebView.Cleanup();
             }
 
@@ -220,7 +220,9 @@ namespace CustomRenderer.Droid
                 {
                     intent = Intent.ParseUri(stringUrl, IntentUriType.Scheme);
                     
-                    Android.Net.Uri uri = Android.Net.Uri.Parse(intent.DataString);
+                    // An intent address without a data part has nothing to view, so it takes the
+                    // same way as an app that is not installed.
+                    Android.Net.Uri uri = Android.Net.Uri.Parse(intent.DataString ?? throw new ActivityNotFoundException(stringUrl));
                     _context.StartActivity(new Intent(Intent.ActionView, uri));
                     return true;
                 }

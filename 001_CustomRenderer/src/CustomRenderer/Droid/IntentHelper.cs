@@ -41,6 +41,7 @@ namespace CustomRenderer.Droid
             {
                 callback?.Invoke(cursor.GetString(cursor.GetColumnIndex(MediaStore.MediaColumns.Data)));
             }
+            cursor.Close();
         }
     }
 }
