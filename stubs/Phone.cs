@@ -61,6 +61,7 @@ options:
                        kvp.jjy.MispAndroid320 com.kftc.bankpay.android; H: schemes or actions it handles)
   --uninstall PKG      remove a preinstalled app (com.android.chrome, com.android.vending, com.android.documentsui)
   --dynamic-link URL   the dynamic link the first launch after install receives
+  --locale NAME        the phone's language and region, e.g. de-DE (default: invariant)
 actions, one a line:
   js JSON | tap URL | popup URL | file ACCEPT | pick [PATH...] | back | push JSON
   notification | link URL | wait SECONDS";
@@ -80,6 +81,7 @@ actions, one a line:
         {
             Out = output;
             string web = null;
+            var locale = CultureInfo.InvariantCulture;
             foreach (var app in new[] { "com.android.chrome", "com.android.vending", Picker })
                 Installed[app] = KnownApps[app];
             for (int i = 0; i < args.Length; i++)
@@ -92,6 +94,7 @@ actions, one a line:
                     case "--offline": Offline = true; break;
                     case "--deny-permissions": DenyPermissions = true; break;
                     case "--dynamic-link": DynamicLink = args[++i]; break;
+                    case "--locale": locale = CultureInfo.GetCultureInfo(args[++i]); break;
                     case "--uninstall": Installed.Remove(args[++i]); break;
                     case "--install":
                         foreach (var item in args[++i].Split(',', StringSplitOptions.RemoveEmptyEntries))
@@ -107,8 +110,8 @@ actions, one a line:
             }
             Storage ??= Directory.CreateTempSubdirectory("phone").FullName;
             Directory.CreateDirectory(ExternalStorage);
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.DefaultThreadCurrentCulture = locale;
+            CultureInfo.CurrentCulture = locale;
 
             App = Assembly.Load("CustomRenderer.Droid");
             var manifest = Path.Combine(Path.GetDirectoryName(App.Location), "Properties", "AndroidManifest.xml");
@@ -212,7 +215,7 @@ actions, one a line:
             {
                 if (ApiLevel >= 32) return (ApiLevel - 20).ToString();
                 if (ApiLevel >= 29) return (ApiLevel - 19).ToString();
-                string[] older = { "4.1", "4.2", "4.3", "4.4", "4.4", "5.0", "5.1", "6.0", "7.0", "7.1", "8.0", "8.1", "9" };
+                string[] older = { "4.1", "4.2", "4.3", "4.4", "4.4", "5.0", "5.1", "6.0", "7.0", "7.1", "8.0.0", "8.1.0", "9" };
                 return ApiLevel >= 16 ? older[ApiLevel - 16] : "4.0";
             }
         }

@@ -40,12 +40,14 @@ namespace Tests
             Assert.Contains("alert \"Download\" \"The download failed.\" [OK]", output);
         }
 
-        [Fact]
-        public void AtApiLevel28ADownloadGoesToTheCameraFolderAndIsScanned()
+        [Theory]
+        [InlineData("28")]
+        [InlineData("27")]
+        public void BelowApiLevel29ADownloadGoesToTheCameraFolderAndIsScanned(string api)
         {
             var phone = new PhoneRun();
             phone.Serve("media/clip.mp4", PhoneRun.Video);
-            var output = phone.Run(Download("clip.mp4", "video") + "wait 2\n", "--api", "28");
+            var output = phone.Run(Download("clip.mp4", "video") + "wait 2\n", "--api", api);
             var saved = Path.Combine(phone.Sdcard, "DCIM", "Camera", "clip.mp4");
             Assert.Contains("broadcast Intent { act=android.intent.action.MEDIA_SCANNER_SCAN_FILE dat=file://" + saved + " }", output);
             Assert.Equal(PhoneRun.Video, File.ReadAllBytes(saved));
@@ -163,10 +165,11 @@ namespace Tests
 
             output = phone.Run(Js($"{{\"action\":\"appgallery\",\"method\":\"GetThumbnails\",\"data\":[{{\"id\":\"{image}\",\"type\":0}},{{\"id\":\"{video}\",\"type\":1}}]}}") + "wait 1\n"
                 + Js($"{{\"action\":\"appgallery\",\"method\":\"GetMediaBinaryData\",\"data\":{{\"id\":\"{image}\",\"type\":0}}}}") + "wait 1\n"
-                + Js($"{{\"action\":\"appgallery\",\"method\":\"GetMediaBinaryData\",\"data\":{{\"id\":\"{video}\",\"type\":1}}}}") + "wait 4\n");
+                + Js($"{{\"action\":\"appgallery\",\"method\":\"GetMediaBinaryData\",\"data\":{{\"id\":\"{video}\",\"type\":1}}}}") + "wait 4\n", "--locale", "de-DE");
             Assert.Contains($"'receive_thumbnail', {{ id: \"{image}\", base64: \"data:image/jpeg;base64,/9j/", output);
             Assert.Matches($@"'receive_thumbnail', \{{ id: ""{video}"", base64: ""data:image/jpeg;base64,/9j/[^""]+"", duration: ""(19|20)\d\d"" \}}", output);
-            Assert.Contains($"'media_binary_receive_start', {{ id: \"{image}\", type: 0, mimeType: \"image/jpeg\"", output);
+            Assert.Matches($@"'media_binary_receive_start', \{{ id: ""{image}"", type: 0, mimeType: ""image/jpeg"", totalSize: \d+(\.\d+)? \}}", output);
+            Assert.All(PhoneRun.Lines(output, "eval window.evalFromCSharp('media_binary_convert_progress'"), l => Assert.Matches(@", [\d.E+-]+\)$", l));
             Assert.Contains("'media_binary_receive_chunk', '" + Convert.ToBase64String(PhoneRun.Picture) + "'", output);
             Assert.Equal(new[] { "media_binary_convert_start", "media_binary_convert_progress", "media_binary_receive_start", "media_binary_receive_chunk", "media_binary_receive_end" },
                 PhoneRun.Events(output.Substring(output.IndexOf("media_binary_convert_start") - 30)).Distinct());

@@ -107,9 +107,8 @@ namespace CustomRenderer
                 {
                     taskList[i].ContinueWith(task =>
                     {
-                        // IsCompleted is also true for faulted tasks, so task.Result may throw
-                        // inside the continuation, and that is not caught by the outer try.
-                        if (task.IsCompleted)
+                        // A faulted task, or one that yields null for its item, sends nothing.
+                        if (task.IsCompletedSuccessfully && task.Result != null)
                         {
                             ThumbnailBase64 result = task.Result;
                             String id = result.id;
@@ -140,6 +139,8 @@ namespace CustomRenderer
 			{
 				return;
 			}
+			Stream stream = null;
+			string tempVideoPath = null, encodeVideoPath = null;
 			try
 			{
 				MediaData getData = JsonConvert.DeserializeObject<MediaData>(json);
@@ -150,14 +151,13 @@ namespace CustomRenderer
                     return;
                 }
 
-				var stream = streamResponse.stream;
+				stream = streamResponse.stream;
 				var mimeType = streamResponse.mimeType;
-                string encodeVideoPath = null;
 
                 if (getData.type == EMediaType.Video)
                 {
-					string tempVideoPath = Path.Combine(fileHelper.CreateVideoDirectory(), streamResponse.originalFilename);
-					var tempVideoStream = File.Create(tempVideoPath);
+					tempVideoPath = Path.Combine(fileHelper.CreateVideoDirectory(), streamResponse.originalFilename);
+					using var tempVideoStream = File.Create(tempVideoPath);
 					await stream.CopyToAsync(tempVideoStream);
 					tempVideoStream.Close();
                     stream.Close();
@@ -165,18 +165,13 @@ namespace CustomRenderer
 
 					encodeVideoPath = fileHelper.CreateNewVideoPath();
 					page.Eval("window.evalFromCSharp('media_binary_convert_start')");
-					// Progress values are written straight into the script as numbers.
+					// Progress values are formatted invariantly so a decimal comma cannot break the
+					// script call.
 					bool success = await mobileFeature.CompressVideo(tempVideoPath, encodeVideoPath, (double progress) =>
 						{
-							page.Eval($"window.evalFromCSharp('media_binary_convert_progress', {progress})");
+							page.Eval(FormattableString.Invariant($"window.evalFromCSharp('media_binary_convert_progress', {progress})"));
 						}
 					);
-
-					// The uncompressed copy is removed whether compression succeeded or not.
-					if (File.Exists(tempVideoPath))
-					{
-						File.Delete(tempVideoPath);
-					}
 
 					if (success && File.Exists(encodeVideoPath))
 					{
@@ -197,7 +192,7 @@ namespace CustomRenderer
                 // estimated 4,000,000 characters.
                 var totalByte = stream.Length * (4.0 / 3.0);
 
-				page.Eval($"window.evalFromCSharp('media_binary_receive_start', {{ id: {ToJsString(Convert.ToString(getData.id))}, type: {(int)getData.type}, mimeType: {ToJsString(mimeType)}, totalSize: {totalByte} }})");
+				page.Eval(FormattableString.Invariant($"window.evalFromCSharp('media_binary_receive_start', {{ id: {ToJsString(Convert.ToString(getData.id))}, type: {(int)getData.type}, mimeType: {ToJsString(mimeType)}, totalSize: {totalByte} }})"));
 
 				// 786432 is a multiple of 3, so each full chunk encodes with no padding, and the
 				// chunks join into one valid base64 string.
@@ -207,6 +202,13 @@ namespace CustomRenderer
 				int read = 0;
 				while ((read = await stream.ReadAsync(buffer, 0, chunkSize)) > 0)
 				{
+					// A short read is topped up from the stream, so only the last chunk can be
+					// shorter than chunkSize and padded.
+					int more;
+					while (read < chunkSize && (more = await stream.ReadAsync(buffer, read, chunkSize - read)) > 0)
+					{
+						read += more;
+					}
 					var charactersChunk = "";
 					// A short final read is copied out so stale bytes from the previous chunk are
 					// not encoded.
@@ -224,13 +226,6 @@ namespace CustomRenderer
 					// characters.
 					page.Eval("window.evalFromCSharp('media_binary_receive_chunk', '" + charactersChunk + "')");
 				}
-
-				stream.Close();
-
-				if(encodeVideoPath != null && File.Exists(encodeVideoPath))
-                {
-                    File.Delete(encodeVideoPath);
-                }
 			}
 			catch (Exception e)
 			{
@@ -241,6 +236,18 @@ namespace CustomRenderer
 
                 _ = page.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.CompressErrorBody, AppResources.AlertOKBtn);
             }
+			finally
+			{
+				// However the transfer ends, the stream is closed and both video copies are removed.
+				stream?.Close();
+				foreach (var path in new[] { tempVideoPath, encodeVideoPath })
+				{
+					if (path != null && File.Exists(path))
+					{
+						File.Delete(path);
+					}
+				}
+			}
             // Runs after both success and caught errors, so the page can always close the
             // transfer.
             page.Eval("window.evalFromCSharp('media_binary_receive_end')");

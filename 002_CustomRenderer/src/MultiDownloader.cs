@@ -57,7 +57,7 @@ namespace CustomRenderer
         void OnFileDownloadProgress(object sender, DownloadProgressEventArgs e)
         {
             // The compCount sent to the page is the success count.
-            page.Eval($"window.evalFromCSharp('multi_download_progress', {{ \"totalCount\": {e.totalCount}, \"compCount\": {e.successCount}, \"progress\": {e.progress} }})");
+            page.Eval(FormattableString.Invariant($"window.evalFromCSharp('multi_download_progress', {{ \"totalCount\": {e.totalCount}, \"compCount\": {e.successCount}, \"progress\": {e.progress} }})"));
         }
 
         public async void Downloads(string json)

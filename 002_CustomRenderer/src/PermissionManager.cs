@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -40,7 +39,7 @@ namespace CustomRenderer
             {
                 // Android versions above 12 check the media read permissions through the platform
                 // helper instead of storage permission.
-                if (float.Parse(DeviceInfo.Version.ToString(), CultureInfo.InvariantCulture) > 12)
+                if (DeviceInfo.Version.Major > 12)
                     statue = permissionHelper.CheckPermission(new string[] { "android.permission.READ_MEDIA_IMAGES", "android.permission.READ_MEDIA_VIDEO", "android.permission.READ_MEDIA_AUDIO" });
                 else
                     statue = await CheckPermission<Plugin.Permissions.StoragePermission>();

@@ -25,6 +25,7 @@ namespace CustomRenderer
             {
                 // The request is passed as the async state so the handler can end it.
                 var req = (HttpWebRequest)asyncResult.AsyncState;
+                string result = null;
 
                 try
                 {
@@ -32,8 +33,7 @@ namespace CustomRenderer
                     {
                         using (StreamReader stream = new StreamReader(response.GetResponseStream()))
                         {
-                            var result = stream.ReadToEnd();
-                            callback(result);
+                            result = stream.ReadToEnd();
                         }
                     }
                 }
@@ -41,8 +41,8 @@ namespace CustomRenderer
                 {
                     // Any failure, including error HTTP status codes thrown by EndGetResponse,
                     // reaches the callback as null.
-                    callback(null);
                 }
+                callback(result);
             }), request);
         }
 

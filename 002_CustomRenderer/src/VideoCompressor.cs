@@ -69,7 +69,7 @@ namespace CustomRenderer
                 {
                     try
                     {
-                        FileStream outputFs = new FileStream(outputPath, FileMode.Open);
+                        using FileStream outputFs = new FileStream(outputPath, FileMode.Open);
 
                         // Base64 length estimate for the page, e.g. 3,000,000 bytes become about
                         // 4,000,000 characters.
@@ -102,7 +102,7 @@ namespace CustomRenderer
                         page.Eval("window.evalFromCSharp('convert_finish')");
 
                         // The output file is deleted only after a complete transfer; on an
-                        // exception it stays on disk.
+                        // exception it stays on disk, closed.
                         outputFs.Close();
                         File.Delete(outputPath);
                     }
