@@ -1,7 +1,7 @@
 // Stand-in for the Android device that runs the app: the phone. It starts the activity marked
 // MainLauncher as Android does, runs the app's main thread, holds the device's settings (storage
-// folder, API level, locale, network, permissions, installed apps), plays the user from standard input and
-// prints one line for each thing the device shows or does.
+// folder, API level, locale, network, permissions, installed apps), plays the user from standard
+// input and prints one line for each thing the device shows or does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
