@@ -167,10 +167,12 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        Kitkat = 19,
         Lollipop = 21,
         O = 26,
         P = 28,
         S = 31,
+        SV2 = 32,
     }
 
     public static class Build

@@ -42,7 +42,7 @@ namespace CustomRenderer.Droid
 
                 // Above API 28 (Android 10 and up), files go first to an app-private folder and
                 // are copied into MediaStore once complete.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt > 28)
+                if (Build.VERSION.SdkInt > BuildVersionCodes.P)
                 {
                     pathToNewFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal),
                                                    ".Download");
@@ -128,7 +128,7 @@ namespace CustomRenderer.Droid
                     }
 
                     // With 4 files and 1 finished, progress is 1 / 4 * 100 = 25.
-                    progress = completedCount > 0 ? (float)completedCount / (float)progressDatas.Count * (float)100 : 0;
+                    progress = completedCount > 0 ? (float)completedCount / progressDatas.Count * 100 : 0;
 
                     OnFileDownloadProgress?.Invoke(
                         this,
@@ -186,13 +186,13 @@ namespace CustomRenderer.Droid
                 {
                     // Below API 21 the whole external storage is rescanned; API 21 to 28 scans
                     // just the new file.
-                    if ((int)global::Android.OS.Build.VERSION.SdkInt < 21)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
                     {
                         MainActivity.Context.SendBroadcast(new Intent(
                             Intent.ActionMediaMounted, Android.Net.Uri.Parse(
                                 "file://" + Android.OS.Environment.ExternalStorageDirectory.Path)));
                     }
-                    else if ((int)global::Android.OS.Build.VERSION.SdkInt > 28)
+                    else if (Build.VERSION.SdkInt > BuildVersionCodes.P)
                     {
                         var contentResolver = MainActivity.Context.ContentResolver;
                         var values          = new ContentValues();
@@ -266,7 +266,7 @@ namespace CustomRenderer.Droid
                     }
                 }
 
-                progress = completedCount > 0 ? (float)completedCount / (float)progressDatas.Count * (float)100 : 0;
+                progress = completedCount > 0 ? (float)completedCount / progressDatas.Count * 100 : 0;
 
                 // The final event fires once, when every file has reported in; success is true
                 // only if none failed.

@@ -28,7 +28,7 @@ namespace CustomRenderer.Droid
             {
                 string jsFunction = "function invokeCSharpAction(data){jsBridge.invokeAction(data);}; function getAvaliableMethod(){return{'download':true, 'download_multi':true,'convertmp4':true,'linkshare':true, 'linkshare_v2':true,'videoshare':true,'IAP':true,'IAP_v2':true,'line_login':true,'fb_analytics':true,'pixel_analytics':true,'adjust_analytics':true,'review':true,'apppush':true,'appgallery':true, 'subscription':true}}; function getPlatform() { return 'android' };";
 
-                if ((int)Build.VERSION.SdkInt <= 28)
+                if (Build.VERSION.SdkInt <= BuildVersionCodes.P)
                 {
                     jsFunction = jsFunction.Replace("videoshare", "none");
                 }
@@ -104,19 +104,17 @@ namespace CustomRenderer.Droid
                         }
                         else if (IsSiteUrl(appLink))
                         {
-                            uri = appLink;
-                            uri = uri.Replace("https://www.", "https://");
+                            uri = appLink.Replace("https://www.", "https://");
                         }
                     }
                     else if (!string.IsNullOrEmpty(pushLink) && pushLink.StartsWith("http") && IsSiteUrl(pushLink))
                     {
-                        uri = pushLink;
-                        uri = uri.Replace("https://www.", "https://");
+                        uri = pushLink.Replace("https://www.", "https://");
                     }
 
                     Control.LoadUrl(uri);
 
-                    if ((int)Build.VERSION.SdkInt >= 19)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                     {
                         Control.SetLayerType(LayerType.Hardware, null);
                     }

@@ -21,7 +21,7 @@ namespace CustomRenderer.Droid
 
                 // Requests are made only above API 32; earlier versions report the current state
                 // unchanged.
-                if (curPermission != Android.Content.PM.Permission.Granted && (int)Build.VERSION.SdkInt > 32)
+                if (curPermission != Android.Content.PM.Permission.Granted && Build.VERSION.SdkInt > BuildVersionCodes.SV2)
                 {
                     ActivityCompat.RequestPermissions(Xamarin.Essentials.Platform.CurrentActivity, permissions, 101);
                     // Requesting is asynchronous, so this re-check usually still sees the state
