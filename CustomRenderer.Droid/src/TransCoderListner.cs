@@ -1,9 +1,7 @@
 using System;
 using Android.Media;
-using Engine = OtaliaStudios.TranscoderLib.Engine;
-using Strategy = OtaliaStudios.TranscoderLib.Strategy;
 using System.Threading.Tasks;
-using Code = OtaliaStudios.TranscoderLib;
+using TranscoderLib = OtaliaStudios.TranscoderLib;
 using Xamarin.Essentials;
 using Android.OS;
 using Android.Content;
@@ -15,9 +13,8 @@ using Java.Util;
 /// Bridges transcoder callbacks to a task. Each end callback completes the task once, and progress
 /// values are forwarded unchanged.
 /// </summary>
-public class TransCoderListner : Java.Lang.Object, Code.ITranscoderListener
+public class TransCoderListner : Java.Lang.Object, TranscoderLib.ITranscoderListener
 {
-    bool disposedValue = false;
     private readonly TaskCompletionSource<bool> TaskCtx;
     private readonly Action<double> ProgressHandler;
 
@@ -27,19 +24,19 @@ public class TransCoderListner : Java.Lang.Object, Code.ITranscoderListener
         ProgressHandler = progressHandler;
     }
 
-    void Code.ITranscoderListener.OnTranscodeCanceled()
+    void TranscoderLib.ITranscoderListener.OnTranscodeCanceled()
     {
         TaskCtx.SetResult(false);
     }
 
-    void Code.ITranscoderListener.OnTranscodeCompleted(int successCode)
+    void TranscoderLib.ITranscoderListener.OnTranscodeCompleted(int successCode)
     {
         // Only a success code of 0 counts as success; any other code completes the task with
         // false.
         TaskCtx.SetResult(successCode == 0);
     }
 
-    void Code.ITranscoderListener.OnTranscodeFailed(Java.Lang.Throwable exception)
+    void TranscoderLib.ITranscoderListener.OnTranscodeFailed(Java.Lang.Throwable exception)
     {
         // The task is completed before logging, so awaiting code resumes even when the exception
         // is null.
@@ -50,7 +47,7 @@ public class TransCoderListner : Java.Lang.Object, Code.ITranscoderListener
         }
     }
 
-    void Code.ITranscoderListener.OnTranscodeProgress(double progress)
+    void TranscoderLib.ITranscoderListener.OnTranscodeProgress(double progress)
     {
         ProgressHandler(progress);
     }

@@ -82,7 +82,7 @@ namespace FCMClient
 
                 if (message.Data.ContainsKey("path"))
                 {
-                    var path = message.Data[("path")];
+                    var path = message.Data["path"];
                     Intent intent = new Intent(MainActivity.Context, typeof(SplashActivity));
                     intent.PutExtra("path", path);
                     intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);

@@ -29,7 +29,6 @@ namespace CustomRenderer.Droid
                 string type = dict["type"];
 
                 AdjustEvent adjustEvent = new AdjustEvent(dict["eventKey"]);
-                Bundle bundle = new Bundle();
 
                 // Only the literal "purchase" type gets revenue and callback parameters; every
                 // other type is tracked with the event token alone.
@@ -51,7 +50,7 @@ namespace CustomRenderer.Droid
                     // Double braces emit literal braces, e.g. productId "p1", gaDesc "Gold", price
                     // 1200, quantity 2 gives "{item_id:p1, item_name:Gold, currency:KRW,
                     // price:1200, quantity:2, }".
-                    adjustEvent.AddCallbackParameter("items"       , $"{{item_id:{productId}, item_name:{gaDesc}, currency:{currency}, {"price"}:{productPrice}, {"quantity"}:{quantity}, }}");
+                    adjustEvent.AddCallbackParameter("items"       , $"{{item_id:{productId}, item_name:{gaDesc}, currency:{currency}, price:{productPrice}, quantity:{quantity}, }}");
                     adjustEvent.AddCallbackParameter("transaction_id",       paymentId);
                     adjustEvent.AddCallbackParameter("value"       ,       productPrice.ToString());
                     adjustEvent.AddCallbackParameter("tax"         ,       tax.ToString());
