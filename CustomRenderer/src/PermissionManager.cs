@@ -33,26 +33,26 @@ namespace CustomRenderer
         /// <param name="notGrantedCallback">권한 요청 거부 했을때 동작</param>
         public static async Task<bool> CheckPhotoStoragePermission(Action notGrantedCallback = null)
         {
-            bool statue = false;
+            bool granted = false;
 
             if (Device.RuntimePlatform == Device.Android)
             {
                 // Android versions above 12 check the media read permissions through the platform
                 // helper instead of storage permission.
                 if (DeviceInfo.Version.Major > 12)
-                    statue = permissionHelper.CheckPermission(new string[] { "android.permission.READ_MEDIA_IMAGES", "android.permission.READ_MEDIA_VIDEO", "android.permission.READ_MEDIA_AUDIO" });
+                    granted = permissionHelper.CheckPermission(new string[] { "android.permission.READ_MEDIA_IMAGES", "android.permission.READ_MEDIA_VIDEO", "android.permission.READ_MEDIA_AUDIO" });
                 else
-                    statue = await CheckPermission<Plugin.Permissions.StoragePermission>();
+                    granted = await CheckPermission<Plugin.Permissions.StoragePermission>();
             }
 
             // On platforms other than Android and iOS the result stays false and the callback
             // runs.
-            if (Device.RuntimePlatform == Device.iOS) statue = await CheckPermission<Plugin.Permissions.PhotosPermission>();
+            if (Device.RuntimePlatform == Device.iOS) granted = await CheckPermission<Plugin.Permissions.PhotosPermission>();
 
             // The callback runs on every denial, including after the user declines the request.
-            if (!statue) notGrantedCallback?.Invoke();
+            if (!granted) notGrantedCallback?.Invoke();
 
-            return statue;
+            return granted;
         }
 
         public static IPermissionHelper permissionHelper = DependencyService.Get<IPermissionHelper>();
