@@ -7,7 +7,7 @@ namespace CustomRenderer
     {
         public static void CloseApp()
         {
-                        var close = DependencyService.Get<ICloseApplication>();
+            var close = DependencyService.Get<ICloseApplication>();
             // Does nothing when no platform implementation is registered.
             close?.ExitApp();
         }

@@ -111,11 +111,8 @@ namespace CustomRenderer
                         if (task.IsCompletedSuccessfully && task.Result != null)
                         {
                             ThumbnailBase64 result = task.Result;
-                            String id = result.id;
-                            String base64 = result.base64;
-                            string duration = result.duration;
 
-                            page.Eval("window.evalFromCSharp('receive_thumbnail', { id: " + ToJsString(id) + ", base64: " + ToJsString(base64) + ", duration: " + ToJsString(duration) + " })");
+                            page.Eval("window.evalFromCSharp('receive_thumbnail', { id: " + ToJsString(result.id) + ", base64: " + ToJsString(result.base64) + ", duration: " + ToJsString(result.duration) + " })");
                         }
                     });
                 }
@@ -145,7 +142,7 @@ namespace CustomRenderer
 			{
 				MediaData getData = JsonConvert.DeserializeObject<MediaData>(json);
 
-				var streamResponse = await galleryHelper.GetMediaStream(getData); ;
+				var streamResponse = await galleryHelper.GetMediaStream(getData);
 				if(streamResponse == null)
                 {
                     return;
@@ -192,7 +189,7 @@ namespace CustomRenderer
                 // estimated 4,000,000 characters.
                 var totalByte = stream.Length * (4.0 / 3.0);
 
-				page.Eval(FormattableString.Invariant($"window.evalFromCSharp('media_binary_receive_start', {{ id: {ToJsString(Convert.ToString(getData.id))}, type: {(int)getData.type}, mimeType: {ToJsString(mimeType)}, totalSize: {totalByte} }})"));
+				page.Eval(FormattableString.Invariant($"window.evalFromCSharp('media_binary_receive_start', {{ id: {ToJsString(getData.id)}, type: {(int)getData.type}, mimeType: {ToJsString(mimeType)}, totalSize: {totalByte} }})"));
 
 				// 786432 is a multiple of 3, so each full chunk encodes with no padding, and the
 				// chunks join into one valid base64 string.

@@ -108,21 +108,21 @@ namespace CustomRenderer
                     }
                     catch (Exception ex)
                     {
-                        page.Eval($"window.evalFromCSharp('convert_error')");
-                        if (ex != null) MessagingCenter.Send((object)new object(), "SendErrorLog", ex.ToString());
+                        page.Eval("window.evalFromCSharp('convert_error')");
+                        if (ex != null) MessagingCenter.Send(new object(), "SendErrorLog", ex.ToString());
                         page.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.CompressErrorBody, AppResources.AlertOKBtn);
                     }
 
                     return;
                 }
 
-                page.Eval($"window.evalFromCSharp('convert_error')");
+                page.Eval("window.evalFromCSharp('convert_error')");
                 page.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.CompressErrorBody, AppResources.AlertOKBtn);
             }
             catch (Exception ex)
             {
-                page.Eval($"window.evalFromCSharp('convert_error')");
-                if (ex != null) MessagingCenter.Send((object)new object(), "SendErrorLog", ex.ToString());
+                page.Eval("window.evalFromCSharp('convert_error')");
+                if (ex != null) MessagingCenter.Send(new object(), "SendErrorLog", ex.ToString());
                 page.DisplayAlert(AppResources.ErrorAlertTitle, AppResources.ErrorBody, AppResources.AlertOKBtn);
             }
         }
