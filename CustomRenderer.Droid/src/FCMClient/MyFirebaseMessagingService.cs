@@ -93,10 +93,10 @@ namespace FCMClient
                     {
                         flag = PendingIntentFlags.Immutable;
                     }
-                    // Ticks / 10000 gives milliseconds (10,000 ticks per ms), and the int cast
+                    // Ticks / TicksPerMillisecond gives milliseconds, and the int cast
                     // keeps the low 32 bits. Each notification gets its own request code, so its
                     // PendingIntent keeps its own path extra.
-                    builder.SetContentIntent(PendingIntent.GetActivity(MainActivity.Context, (int)(DateTime.Now.Ticks / 10000L), intent, flag));
+                    builder.SetContentIntent(PendingIntent.GetActivity(MainActivity.Context, (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond), intent, flag));
                 }
 
                 var finalNotification = builder.Build();
@@ -104,7 +104,7 @@ namespace FCMClient
                 // the same millisecond scheme, so new pushes do not replace earlier ones.
                 finalNotification.Flags |= NotificationFlags.AutoCancel;
 
-                (GetSystemService(NotificationService) as NotificationManager).Notify((int)(DateTime.Now.Ticks / 10000L), finalNotification);
+                (GetSystemService(NotificationService) as NotificationManager).Notify((int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond), finalNotification);
             }
             catch (Exception e)
             {
