@@ -7,7 +7,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs that save, read and convert media, through the phone's storage and the web stand-in.
+    /// The actions that save, read and convert media, through the phone's storage and the web
+    /// stand-in.
     /// </summary>
     public class StorageTests
     {
